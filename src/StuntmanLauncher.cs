@@ -167,3 +167,6 @@ public enum InstallStep
     Build,
     Finish,
 }
+
+/// <summary>A failed install, update or download step; the message is one whole sentence for the user.</summary>
+public sealed class InstallException(string message) : Exception(message);
