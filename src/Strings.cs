@@ -31,6 +31,13 @@ public static class Strings
         + "premi F1 (Back + Start sul controller) mentre giochi.");
 
     public static string TabSaves => T("SAVES", "SALVATAGGI");
+    public static string TabAdvanced => T("ADVANCED", "AVANZATE");
+    public static string LogFile => T("Log file", "File di log");
+    public static string LogFileHint => T(
+        "The game keeps a log file, which tells why it closed with an error.",
+        "Il gioco tiene un file di log, che dice perché si è chiuso con un errore.");
+    public static string Off => T("Off", "No");
+    public static string On => T("On", "Sì");
     public static string CurrentSave => T("CURRENT SAVE", "SALVATAGGIO ATTUALE");
     public static string NoSaves => T("No saves yet: they appear after you play.",
         "Nessun salvataggio: compare dopo aver giocato.");
