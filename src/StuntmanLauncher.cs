@@ -1,6 +1,8 @@
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.IO.Compression;
@@ -154,6 +156,290 @@ public sealed class XisoReader : IDisposable
                 return BinaryPrimitives.ReadUInt32BigEndian(header.AsSpan((int)value + 12));
         }
         return null;
+    }
+}
+
+/// <summary>
+/// Installs the game from the disc image, or rebuilds it in update mode (no ISO), through the
+/// seven InstallStep steps. A step already done passes quickly, so a retry keeps finished steps.
+/// </summary>
+public sealed class Installer
+{
+    const string SourceRepo = "https://github.com/example-owner/example-repo.git";
+    const string BuildToolsUrl = "https://aka.ms/vs/17/release/vs_BuildTools.exe";
+    const string MinGitUrl =
+        "https://github.com/git-for-windows/git/releases/download/v2.47.1.windows.1/MinGit-2.47.1-64-bit.zip";
+    const int NeededGigabytes = 12;
+    readonly string dir_, build_, downloads_, game_;
+    readonly string? iso_;
+    readonly bool keepBuild_;
+    readonly object logLock_ = new();
+
+    public Installer(string installDir, string? iso, bool keepBuild)
+    {
+        dir_ = Path.GetFullPath(installDir);
+        iso_ = iso;
+        build_ = Path.Combine(dir_, "build");
+        downloads_ = Path.Combine(dir_, "downloads");
+        game_ = Path.Combine(dir_, "game");
+        // An update keeps the build files where the install kept them.
+        keepBuild_ = keepBuild || (iso is null && Directory.Exists(build_));
+    }
+
+    public string LogPath => Path.Combine(dir_, "install.log");
+
+    /// <summary>The step's name in the step list; an update checks and uses the files already installed.</summary>
+    public static string StepName(InstallStep step, bool update) => step switch
+    {
+        InstallStep.CheckIso => update ? Strings.StepCheckFiles : Strings.StepCheckIso,
+        InstallStep.Tools => Strings.StepTools,
+        InstallStep.Git => Strings.StepGit,
+        InstallStep.Source => Strings.StepSource,
+        InstallStep.Extract => update ? Strings.StepLinkFiles : Strings.StepExtract,
+        InstallStep.Build => Strings.StepBuild,
+        _ => Strings.StepFinish,
+    };
+
+    public async Task RunAsync(IProgress<InstallProgress> progress, CancellationToken cancel)
+    {
+        foreach (InstallStep step in Enum.GetValues<InstallStep>())
+            await RunStepAsync(step, progress, cancel);
+    }
+
+    public async Task RunStepAsync(InstallStep step, IProgress<InstallProgress> progress, CancellationToken cancel)
+    {
+        cancel.ThrowIfCancellationRequested();
+        Directory.CreateDirectory(dir_);
+        progress.Report(new InstallProgress(step, null, ""));
+        Log($"== {step}");
+        try
+        {
+            await (step switch
+            {
+                InstallStep.CheckIso => Task.Run(CheckFiles, cancel),
+                InstallStep.Tools => ToolsAsync(progress, cancel),
+                InstallStep.Git => GitAsync(progress, cancel),
+                InstallStep.Source => SourceAsync(cancel),
+                InstallStep.Extract => Task.Run(() => Extract(progress, cancel), cancel),
+                InstallStep.Build => BuildAsync(progress, cancel),
+                _ => Task.Run(Finish, cancel),
+            });
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            Log(ex.ToString());
+            throw;
+        }
+    }
+
+    /// <summary>The disc check, also run by the install page when an ISO is picked.</summary>
+    public static void CheckIso(string iso)
+    {
+        uint? title;
+        try
+        {
+            using var reader = new XisoReader(iso);
+            XisoEntry xex = reader.Find("default.xex")
+                ?? throw new InstallException(string.Format(Strings.IsoWrong, "default.xex"));
+            title = XisoReader.XexTitleId(reader.ReadStart(xex, 0x10000));
+        }
+        catch (Exception ex) when (ex is InvalidDataException or IOException or UnauthorizedAccessException)
+        {
+            throw new InstallException(string.Format(Strings.IsoWrong, ex.Message.TrimEnd('.')));
+        }
+        if (title?.ToString("X8") != GamePaths.TitleId)
+            throw new InstallException(string.Format(Strings.IsoWrong, title is null ? "default.xex" : $"ID {title:X8}"));
+    }
+
+    void CheckFiles()
+    {
+        if (iso_ is null)
+        {
+            if (!File.Exists(Path.Combine(game_, "default.xex"))) throw new InstallException(Strings.UpdateNoGameFiles);
+            if (Process.GetProcessesByName("stuntman").Length > 0) throw new InstallException(Strings.UpdateCloseGame);
+            return;
+        }
+        CheckIso(iso_);
+        string drive = Path.GetPathRoot(dir_)!;
+        if (new DriveInfo(drive).AvailableFreeSpace < NeededGigabytes * (1L << 30))
+            throw new InstallException(string.Format(Strings.NoSpace, drive.TrimEnd('\\'), NeededGigabytes));
+    }
+
+    async Task ToolsAsync(IProgress<InstallProgress> progress, CancellationToken cancel)
+    {
+        if (await FindBuildToolsAsync(cancel) is not null) return;
+        Directory.CreateDirectory(downloads_);
+        string setup = Path.Combine(downloads_, "vs_BuildTools.exe");
+        await Updater.DownloadFileAsync(BuildToolsUrl, setup,
+            new Relay<double>(f => progress.Report(new(InstallStep.Tools, f, Strings.DownloadingBuildTools))), cancel);
+        progress.Report(new(InstallStep.Tools, null, Strings.InstallingBuildTools));
+        int code;
+        try
+        {
+            // The Build Tools install for the whole machine, so their setup runs elevated; its
+            // output can't be redirected then, so only the exit code reaches the log.
+            using Process process = Process.Start(new ProcessStartInfo(setup,
+                "--passive --wait --norestart --add Microsoft.VisualStudio.Workload.VCTools --includeRecommended")
+                { UseShellExecute = true, Verb = "runas" })!;
+            await process.WaitForExitAsync(cancel);
+            code = process.ExitCode;
+        }
+        catch (Win32Exception ex)
+        {
+            code = ex.NativeErrorCode; // the user refused the elevation
+        }
+        Log($"vs_BuildTools exit code {code}");
+        // 3010: installed, a restart is pending.
+        if (code is not (0 or 3010)) throw new InstallException(Strings.BuildToolsFailed);
+    }
+
+    /// <summary>The Visual Studio folder with the C++ x64 tools, or null.</summary>
+    async Task<string?> FindBuildToolsAsync(CancellationToken cancel)
+    {
+        string vswhere = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86),
+            "Microsoft Visual Studio", "Installer", "vswhere.exe");
+        if (!File.Exists(vswhere)) return null;
+        var output = new StringBuilder();
+        await RunAsync(vswhere, "-latest -products * -requires Microsoft.VisualStudio.Component.VC.Tools.x86.x64 " +
+            "-property installationPath", cancel, output);
+        string path = output.ToString().Trim();
+        return path.Length > 0 ? path : null;
+    }
+
+    string GitFolder => Path.Combine(dir_, "git", "cmd");
+
+    string? FindGit() =>
+        (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries)
+            .Prepend(GitFolder).Select(d => Path.Combine(d, "git.exe")).FirstOrDefault(File.Exists);
+
+    async Task GitAsync(IProgress<InstallProgress> progress, CancellationToken cancel)
+    {
+        if (FindGit() is not null) return;
+        Directory.CreateDirectory(downloads_);
+        string zip = Path.Combine(downloads_, Path.GetFileName(MinGitUrl));
+        await Updater.DownloadFileAsync(MinGitUrl, zip,
+            new Relay<double>(f => progress.Report(new(InstallStep.Git, f, Path.GetFileName(zip)))), cancel);
+        ZipFile.ExtractToDirectory(zip, Path.Combine(dir_, "git"), overwriteFiles: true);
+    }
+
+    async Task SourceAsync(CancellationToken cancel)
+    {
+        string git = FindGit() ?? "git";
+        string tag = "v" + Updater.Current.ToString(3);
+        if (Directory.Exists(Path.Combine(build_, ".git")))
+        {
+            await RunCheckedAsync(InstallStep.Source, git, $"-C {Quote(build_)} fetch --depth 1 --force origin tag {tag}", cancel);
+            await RunCheckedAsync(InstallStep.Source, git, $"-C {Quote(build_)} checkout --force {tag}", cancel);
+        }
+        else
+            await RunCheckedAsync(InstallStep.Source, git, $"clone --depth 1 --branch {tag} {SourceRepo} {Quote(build_)}", cancel);
+    }
+
+    void Extract(IProgress<InstallProgress> progress, CancellationToken cancel)
+    {
+        // An update builds from the game files that the install extracted.
+        if (iso_ is null) return;
+        using var reader = new XisoReader(iso_);
+        long total = reader.TotalFileBytes;
+        reader.ExtractAll(game_, new Relay<long>(done => progress.Report(new(InstallStep.Extract,
+            (double)done / Math.Max(1, total), $"{done >> 20} / {total >> 20} MB"))), cancel);
+    }
+
+    async Task BuildAsync(IProgress<InstallProgress> progress, CancellationToken cancel)
+    {
+        progress.Report(new(InstallStep.Build, null, Strings.BuildPreparing));
+        string tools = await FindBuildToolsAsync(cancel) ?? throw new InstallException(Strings.BuildToolsFailed);
+        string vcvars = Path.Combine(tools, "VC", "Auxiliary", "Build", "vcvars64.bat");
+        string output = Path.Combine(build_, "out");
+        (string Detail, string Command)[] commands =
+        {
+            (Strings.BuildSdk, $"cmake -S {Quote(build_)} -B {Quote(output)} -G Ninja -DCMAKE_BUILD_TYPE=Release " +
+                $"-DSTUNTMAN_XEX={Quote(Path.Combine(game_, "default.xex"))}"),
+            (Strings.BuildCodegen, $"cmake --build {Quote(output)} --target codegen"),
+            (Strings.BuildCompile, $"cmake --build {Quote(output)}"),
+        };
+        foreach ((string detail, string command) in commands)
+        {
+            progress.Report(new(InstallStep.Build, null, detail));
+            // Each command runs in the x64 developer environment of the Build Tools.
+            await RunCheckedAsync(InstallStep.Build, "cmd.exe", $"/s /c \"call {Quote(vcvars)} >nul && {command}\"", cancel);
+        }
+        progress.Report(new(InstallStep.Build, null, Strings.BuildCopy));
+        string exe = Directory.EnumerateFiles(output, "stuntman.exe", SearchOption.AllDirectories).FirstOrDefault()
+            ?? throw new InstallException(Strings.BuildFailed);
+        File.Copy(exe, Path.Combine(dir_, "stuntman.exe"), true);
+    }
+
+    void Finish()
+    {
+        string launcher = Environment.ProcessPath!;
+        if (!string.Equals(Path.GetDirectoryName(launcher), dir_, StringComparison.OrdinalIgnoreCase))
+        {
+            string copy = Path.Combine(dir_, "StuntmanLauncher.exe");
+            File.Copy(launcher, copy, true);
+            launcher = copy;
+        }
+        Shortcuts.Create(Path.Combine(dir_, "stuntman.exe"), launcher, dir_);
+        if (!keepBuild_) DeleteTree(build_);
+        DeleteTree(downloads_);
+    }
+
+    static void DeleteTree(string folder)
+    {
+        if (!Directory.Exists(folder)) return;
+        // Git leaves its object files read-only, and Directory.Delete refuses those.
+        foreach (string file in Directory.EnumerateFiles(folder, "*", SearchOption.AllDirectories))
+            File.SetAttributes(file, FileAttributes.Normal);
+        Directory.Delete(folder, true);
+    }
+
+    static string Quote(string path) => "\"" + path + "\"";
+
+    async Task RunCheckedAsync(InstallStep step, string file, string arguments, CancellationToken cancel)
+    {
+        int code = await RunAsync(file, arguments, cancel);
+        if (code != 0) throw new InstallException(string.Format(Strings.StepFailed, StepName(step, iso_ is null), code));
+    }
+
+    /// <summary>Runs a command with its output appended to the log, and gives its exit code.</summary>
+    async Task<int> RunAsync(string file, string arguments, CancellationToken cancel, StringBuilder? output = null)
+    {
+        Log($"> {file} {arguments}");
+        var start = new ProcessStartInfo(file, arguments)
+        {
+            UseShellExecute = false, CreateNoWindow = true, WorkingDirectory = dir_,
+            RedirectStandardOutput = true, RedirectStandardError = true,
+        };
+        // A portable Git serves CMake's downloads as well.
+        start.Environment["PATH"] = GitFolder + Path.PathSeparator + start.Environment["PATH"];
+        using var process = new Process { StartInfo = start };
+        DataReceivedEventHandler line = (_, e) =>
+        {
+            if (e.Data is null) return;
+            lock (logLock_) { output?.AppendLine(e.Data); Log(e.Data); }
+        };
+        process.OutputDataReceived += line;
+        process.ErrorDataReceived += line;
+        process.Start();
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        // A cancel ends the command together with every process it started (cmake, the compiler).
+        using (cancel.Register(() => { try { process.Kill(entireProcessTree: true); } catch (InvalidOperationException) { } }))
+            await process.WaitForExitAsync(CancellationToken.None);
+        cancel.ThrowIfCancellationRequested();
+        Log($"exit code {process.ExitCode}");
+        return process.ExitCode;
+    }
+
+    void Log(string text)
+    {
+        lock (logLock_) File.AppendAllText(LogPath, text + Environment.NewLine);
+    }
+
+    /// <summary>Reports in order on the calling thread, where Progress would post each report to the pool.</summary>
+    sealed class Relay<T>(Action<T> report) : IProgress<T>
+    {
+        public void Report(T value) => report(value);
     }
 }
 

@@ -86,10 +86,27 @@ public static class Updater {
         // GetFileName drops any directory part of the asset name, keeping the file inside the temp
         // folder.
         string target = Path.Combine(dir, Path.GetFileName(update.AssetName));
+        await DownloadFileAsync(update.AssetUrl, target, progress, cancel);
 
+        // A corrupted or tampered installer must never be handed to Process.Start.
+        if (update.Sha256 is not null) {
+            await using FileStream check = File.OpenRead(target);
+            string hash = Convert.ToHexString(await SHA256.HashDataAsync(check, cancel)).ToLowerInvariant();
+            if (hash != update.Sha256) throw new InstallException(string.Format(Strings.UpdateCorrupt, hash));
+        }
+        FileVersionInfo v = FileVersionInfo.GetVersionInfo(target);
+        var expected = update.Version.ToString(3);
+        if (v.ProductVersion?.StartsWith(expected, StringComparison.Ordinal) != true)
+            throw new InstallException(string.Format(Strings.UpdateCorrupt, v.ProductVersion ?? "?"));
+        return target;
+    }
+
+    /// <summary>Downloads a file, reporting the fraction done; the installer fetches its tools with it too.</summary>
+    internal static async Task DownloadFileAsync(
+        string url, string target, IProgress<double> progress, CancellationToken cancel) {
         using (var http = NewClient(TimeSpan.FromMinutes(10))) {
             using HttpResponseMessage response =
-                await http.GetAsync(update.AssetUrl, HttpCompletionOption.ResponseHeadersRead, cancel);
+                await http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, cancel);
             response.EnsureSuccessStatusCode();
             long? total = response.Content.Headers.ContentLength;
 
@@ -109,18 +126,6 @@ public static class Updater {
                 }
             }
         }
-
-        // A corrupted or tampered installer must never be handed to Process.Start.
-        if (update.Sha256 is not null) {
-            await using FileStream check = File.OpenRead(target);
-            string hash = Convert.ToHexString(await SHA256.HashDataAsync(check, cancel)).ToLowerInvariant();
-            if (hash != update.Sha256) throw new InstallException(string.Format(Strings.UpdateCorrupt, hash));
-        }
-        FileVersionInfo v = FileVersionInfo.GetVersionInfo(target);
-        var expected = update.Version.ToString(3);
-        if (v.ProductVersion?.StartsWith(expected, StringComparison.Ordinal) != true)
-            throw new InstallException(string.Format(Strings.UpdateCorrupt, v.ProductVersion ?? "?"));
-        return target;
     }
 
     /// <summary>Starts the downloaded installer in update mode for the given install folder.</summary>
