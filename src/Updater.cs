@@ -43,7 +43,9 @@ public static class Updater {
         try {
             using var http = NewClient(TimeSpan.FromSeconds(10));
             http.DefaultRequestHeaders.Accept.ParseAdd("application/vnd.github+json");
-            await using Stream stream = await http.GetStreamAsync(LatestReleaseApi, cancel);
+            // A server on this machine can stand in for the release API.
+            string api = Environment.GetEnvironmentVariable("STUNTMAN_RELEASES_API") ?? LatestReleaseApi;
+            await using Stream stream = await http.GetStreamAsync(api, cancel);
             using JsonDocument doc = await JsonDocument.ParseAsync(stream, cancellationToken: cancel);
 
             JsonElement root = doc.RootElement;
