@@ -53,6 +53,7 @@ public sealed class ConfigFileTests : IDisposable
         var cfg = new ConfigFile(Write("fps = 60 # cap", "scale = 1.5", "[video]", "hidden = 1"));
         cfg.SetString("user_data_root", @"C:\Games\""quoted""");
         cfg.Save();
+        cfg.Save();
 
         var again = new ConfigFile(cfg.Path);
         Assert.Equal(@"C:\Games\""quoted""", again.GetRaw("user_data_root"));
@@ -61,7 +62,7 @@ public sealed class ConfigFileTests : IDisposable
         Assert.Null(again.GetBool("fps"));
         // Keys under a table belong to that table, not to the launcher's root table.
         Assert.Null(again.GetRaw("hidden"));
-        Assert.StartsWith("# Stuntman: Ignition settings", File.ReadAllLines(cfg.Path)[0]);
+        Assert.Single(File.ReadAllLines(cfg.Path), l => l.StartsWith("# Stuntman: Ignition settings"));
     }
 
     [Fact]
