@@ -18,8 +18,9 @@ public partial class App : Application
         // message.
         AppDomain.CurrentDomain.UnhandledException += (_, args) =>
             Report(args.ExceptionObject as Exception);
+        // Raised on the finalizer thread: the box and the exit it announces run on the UI thread.
         TaskScheduler.UnobservedTaskException += (_, args) =>
-            Report(args.Exception);
+            Dispatcher.BeginInvoke(() => { Report(args.Exception); Shutdown(1); });
 
         base.OnStartup(e);
     }

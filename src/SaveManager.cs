@@ -138,11 +138,11 @@ public static partial class SaveManager
     /// <summary>Replace the saves entirely with what a backup holds.</summary>
     public static void Restore(string user, string zipPath)
     {
-        // Saves and the unlock file are removed before the archive is opened, so an unreadable
-        // backup leaves them gone.
+        // The archive is opened before saves and the unlock file are removed, so an unreadable
+        // backup leaves them in place.
+        using var archive = System.IO.Compression.ZipFile.OpenRead(zipPath);
         DeleteSaves(user);
         DeleteAchievements(user);
-        using var archive = System.IO.Compression.ZipFile.OpenRead(zipPath);
         // The trailing separator stops a sibling folder that shares the prefix, such as the user
         // path followed by more characters, from passing the check below.
         var root = Path.GetFullPath(user) + Path.DirectorySeparatorChar;

@@ -34,6 +34,8 @@ public sealed class XisoReader : IDisposable
     static readonly byte[] Magic = Encoding.ASCII.GetBytes("MICROSOFT*XBOX*MEDIA");
     readonly FileStream file_;
     readonly long partition_;
+    // Directory sectors already read, so a folder that points back at itself or a parent ends.
+    readonly HashSet<uint> directories_ = new();
     public List<XisoEntry> Entries { get; } = new();
     public XisoReader(string path)
     {
@@ -44,10 +46,15 @@ public sealed class XisoReader : IDisposable
         if (partition_ < 0) { file_.Dispose(); throw new InvalidDataException("not an Xbox disc image"); }
         // The header begins with the 20-byte magic, followed by the root directory sector at byte
         // 20 and its size at byte 24, so 28 bytes are needed.
-        byte[] header = Read(partition_ + 0x10000, 28);
-        uint root_sector = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(20));
-        uint root_size = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(24));
-        ReadDirectory("", root_sector, root_size);
+        // A read past the end of a short image throws too, and the stream is closed the same way.
+        try
+        {
+            byte[] header = Read(partition_ + 0x10000, 28);
+            uint root_sector = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(20));
+            uint root_size = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(24));
+            ReadDirectory("", root_sector, root_size);
+        }
+        catch { file_.Dispose(); throw; }
     }
     bool HasMagic(long offset)
     {
@@ -65,7 +72,7 @@ public sealed class XisoReader : IDisposable
     }
     void ReadDirectory(string parent, uint sector, uint size)
     {
-        if (size == 0) return;
+        if (size == 0 || !directories_.Add(sector)) return;
         byte[] dir = Read(partition_ + (long)sector * 2048, (int)size);
         Stack<int> pending = new();
         HashSet<int> seen = new();
@@ -152,7 +159,7 @@ public sealed class XisoReader : IDisposable
             uint value = BinaryPrimitives.ReadUInt32BigEndian(header.AsSpan(field + 4));
             // The value is an offset into the header. The ID sits 12 bytes in, so 16 bytes must
             // fit.
-            if (key == 0x40006 && value + 16 <= header.Length)
+            if (key == 0x40006 && (long)value + 16 <= header.Length)
                 return BinaryPrimitives.ReadUInt32BigEndian(header.AsSpan((int)value + 12));
         }
         return null;

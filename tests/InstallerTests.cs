@@ -62,6 +62,15 @@ public sealed class InstallerTests : IDisposable
     {
         Installer.CheckIso(WriteIso("game.iso", 0x545107F4));
 
+        // track.bin made a folder whose sector is the root directory: read once, not forever.
+        string loop = WriteIso("loop.iso", 0x545107F4);
+        byte[] image = File.ReadAllBytes(loop);
+        image[33 * 2048 + 28 + 12] = 0x10;
+        BinaryPrimitives.WriteUInt32LittleEndian(image.AsSpan(33 * 2048 + 28 + 4), 33);
+        BinaryPrimitives.WriteUInt32LittleEndian(image.AsSpan(33 * 2048 + 28 + 8), 2048);
+        File.WriteAllBytes(loop, image);
+        Installer.CheckIso(loop);
+
         var other = Assert.Throws<InstallException>(() => Installer.CheckIso(WriteIso("other.iso", 0x4D5307E6)));
         Assert.Equal(string.Format(Strings.IsoWrong, "ID 4D5307E6"), other.Message);
 

@@ -58,6 +58,12 @@ public sealed class SaveManagerTests : IDisposable
         Assert.EndsWith(" auto.zip", zip);
         Assert.Equal(zip, Assert.Single(SaveManager.Backups(user_)).Path);
 
+        // A backup that is no archive changes nothing.
+        string broken = Path.Combine(root_, "broken.zip");
+        File.WriteAllText(broken, "not a zip");
+        Assert.ThrowsAny<InvalidDataException>(() => SaveManager.Restore(user_, broken));
+        Assert.Equal(before, Snapshot());
+
         SaveManager.DeleteSaves(user_);
         SaveManager.DeleteAchievements(user_);
         Assert.False(SaveManager.HasSaves(user_));
