@@ -172,7 +172,7 @@ public sealed class XisoReader : IDisposable
 /// </summary>
 public sealed class Installer
 {
-    const string SourceRepo = "https://github.com/example-owner/example-repo.git";
+    const string SourceRepo = "https://github.com/" + Updater.Repo + ".git";
     const string BuildToolsUrl = "https://aka.ms/vs/17/release/vs_BuildTools.exe";
     const string MinGitUrl =
         "https://github.com/git-for-windows/git/releases/download/v2.47.1.windows.1/MinGit-2.47.1-64-bit.zip";

@@ -19,8 +19,10 @@ public sealed record UpdateInfo(
 /// downloads and verifies it, and starts it in update mode.
 /// </summary>
 public static class Updater {
+    /// <summary>The port's GitHub owner/repo: its releases here, its source for the installer.</summary>
+    internal const string Repo = "example-owner/example-repo";
     private const string LatestReleaseApi =
-        "https://api.github.com/repos/example-owner/example-repo/releases/latest";
+        "https://api.github.com/repos/" + Repo + "/releases/latest";
 
     /// <summary>The running launcher's own version (the executable's embedded assembly version).</summary>
     public static Version Current {
