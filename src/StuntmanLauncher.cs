@@ -3,24 +3,11 @@ using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net.Http;
-using System.Runtime.InteropServices.Marshalling;
-using System.Security.Cryptography;
 using System.Text;
-using System.Text.Encodings.Web;
-using System.Text.Json;
-using System.Text.Json.Serialization;
-using System.Text.Json.Serialization.Metadata;
-using System.Runtime.CompilerServices;
-using System.Security.Principal;
 using System.Threading;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
 
 namespace StuntmanLauncher;
 
