@@ -60,7 +60,7 @@ public sealed class XisoReader : IDisposable
     void ReadDirectory(string parent, uint sector, uint size)
     {
         if (size == 0 || !directories_.Add(sector)) return;
-        byte[] dir = Read(partition_ + (long)sector * 2048, (int)size);
+        byte[] dir = Read(partition_ + (long)sector * SectorSize, (int)size);
         Stack<int> pending = new();
         HashSet<int> seen = new();
         pending.Push(0);
@@ -95,9 +95,9 @@ public sealed class XisoReader : IDisposable
     public XisoEntry? Find(string path) => Entries.FirstOrDefault(e => string.Equals(e.Path, path, StringComparison.OrdinalIgnoreCase));
     public byte[] ReadStart(XisoEntry entry, int count)
     {
-        return Read(partition_ + (long)entry.Sector * 2048, (int)Math.Min(count, entry.Size));
+        return Read(partition_ + (long)entry.Sector * SectorSize, (int)Math.Min(count, entry.Size));
     }
-    public long TotalFileBytes => Entries.Where(e => !e.IsDirectory).Sum(e => (long)e.Size);
+    public long TotalFileBytes => Entries.Where(e => !e.IsDirectory).Sum(e => e.Size);
     public void ExtractAll(string target, IProgress<long> progress, CancellationToken cancel)
     {
         byte[] copy = new byte[1 << 20];
@@ -111,8 +111,8 @@ public sealed class XisoReader : IDisposable
             FileInfo existing = new(output);
             // Only the size is compared. Skipped bytes still count toward progress so the total
             // can reach TotalFileBytes.
-            if (existing.Exists && existing.Length == entry.Size) { done += (long)entry.Size; progress?.Report(done); continue; }
-            file_.Position = partition_ + (long)entry.Sector * 2048;
+            if (existing.Exists && existing.Length == entry.Size) { done += entry.Size; progress?.Report(done); continue; }
+            file_.Position = partition_ + (long)entry.Sector * SectorSize;
             using FileStream write = new(output + ".part", FileMode.Create, FileAccess.Write, FileShare.None, 1 << 20);
             for (long remaining = entry.Size; remaining > 0;)
             {
