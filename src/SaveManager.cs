@@ -22,7 +22,7 @@ public sealed record BackupFile(string Path, DateTime Created, long Bytes);
 /// </summary>
 public static partial class SaveManager
 {
-    private const string Title = "545107F4";
+    private const string Title = GamePaths.TitleId;
 
     /// <summary>User profile folders are named with 16 hex digits.</summary>
     [GeneratedRegex("^[0-9A-Fa-f]{16}$")]
@@ -112,7 +112,7 @@ public static partial class SaveManager
 
         // Entries are stored relative to the user folder, so the same paths can be
         // written straight back when restoring.
-        using var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create);
+        using var archive = ZipFile.Open(zip, ZipArchiveMode.Create);
         foreach (var folder in title)
             foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
                 archive.CreateEntryFromFile(file, Path.GetRelativePath(user, file).Replace('\\', '/'));
@@ -140,7 +140,7 @@ public static partial class SaveManager
     {
         // The archive is opened before saves and the unlock file are removed, so an unreadable
         // backup leaves them in place.
-        using var archive = System.IO.Compression.ZipFile.OpenRead(zipPath);
+        using var archive = ZipFile.OpenRead(zipPath);
         DeleteSaves(user);
         DeleteAchievements(user);
         // The trailing separator stops a sibling folder that shares the prefix, such as the user
