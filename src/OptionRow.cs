@@ -49,15 +49,13 @@ public sealed class OptionRow : Border
         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(250) });
         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
 
-        var l = new TextBlock { Text = label, VerticalAlignment = VerticalAlignment.Center };
-        l.Style = (Style)Application.Current.Resources["RowLabel"];
-        label_ = l;
+        label_ = new TextBlock { Text = label, VerticalAlignment = VerticalAlignment.Center,
+                                 Style = (Style)Application.Current.Resources["RowLabel"] };
 
         prev_ = MakeArrow("\uE76B", -1);
-        var v = new TextBlock { HorizontalAlignment = HorizontalAlignment.Center,
-                                 VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis };
-        v.Style = (Style)Application.Current.Resources["RowValue"];
-        value_ = v;
+        value_ = new TextBlock { HorizontalAlignment = HorizontalAlignment.Center,
+                                 VerticalAlignment = VerticalAlignment.Center, TextTrimming = TextTrimming.CharacterEllipsis,
+                                 Style = (Style)Application.Current.Resources["RowValue"] };
         next_ = MakeArrow("\uE76C", 1);
 
         Grid.SetColumn(label_, 0);
