@@ -98,10 +98,10 @@ public static partial class SaveManager
     /// <summary>Zip the saves and the unlock file into the backup folder. Null when there is nothing.</summary>
     public static string? Backup(string user, string label = "")
     {
-        var title = TitleFolders(user);
+        var titleFolders = TitleFolders(user);
         var unlock = UnlockFile(user);
         // Returns null only when no profile has the title folder and there is no unlock file.
-        if (title.Count == 0 && !File.Exists(unlock)) return null;
+        if (titleFolders.Count == 0 && !File.Exists(unlock)) return null;
 
         Directory.CreateDirectory(BackupFolder(user));
         // The time uses dots because ':' is not allowed in Windows file names. The label follows
@@ -113,7 +113,7 @@ public static partial class SaveManager
         // Entries are stored relative to the user folder, so the same paths can be
         // written straight back when restoring.
         using var archive = ZipFile.Open(zip, ZipArchiveMode.Create);
-        foreach (var folder in title)
+        foreach (var folder in titleFolders)
             foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
                 archive.CreateEntryFromFile(file, Path.GetRelativePath(user, file).Replace('\\', '/'));
         if (File.Exists(unlock))
