@@ -27,15 +27,14 @@ public sealed class XisoReader : IDisposable
     public XisoReader(string path)
     {
         file_ = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 1 << 20);
-        partition_ = PartitionOffsets.FirstOrDefault(HasMagic, -1);
-        // The constructor throws here, so no caller will ever call Dispose; the stream has to be
+        // When the constructor throws, no caller will ever call Dispose; the stream has to be
         // closed before throwing.
-        if (partition_ < 0) { file_.Dispose(); throw new InvalidDataException("not an Xbox disc image"); }
-        // The header begins with the 20-byte magic, followed by the root directory sector at byte
-        // 20 and its size at byte 24, so 28 bytes are needed.
-        // A read past the end of a short image throws too, and the stream is closed the same way.
         try
         {
+            partition_ = PartitionOffsets.FirstOrDefault(HasMagic, -1);
+            if (partition_ < 0) throw new InvalidDataException("not an Xbox disc image");
+            // The header begins with the 20-byte magic, followed by the root directory sector at
+            // byte 20 and its size at byte 24, so 28 bytes are needed.
             byte[] header = Read(partition_ + 0x10000, 28);
             uint root_sector = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(20));
             uint root_size = BinaryPrimitives.ReadUInt32LittleEndian(header.AsSpan(24));
